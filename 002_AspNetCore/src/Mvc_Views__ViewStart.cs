@@ -1,4 +1,5 @@
 #pragma checksum "/Mvc/Views/_ViewStart.cshtml" "{ff1816ec-aa5e-4d10-87f7-6f4963833460}" "ad2f3fec1af6f681750bcfe17416f0f0a668fb66"
+[assembly: global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemAttribute(typeof(AspNetCore.Mvc_Views__ViewStart), @"mvc.1.0.view", @"/Mvc/Views/_ViewStart.cshtml")]
 #pragma warning disable 1591
 
 namespace AspNetCore
