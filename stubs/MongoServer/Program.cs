@@ -55,7 +55,7 @@ namespace MongoServer
                             writer.Write(1);
                             writer.Write(Answer(ReadDocument(body), connectionId).ToBson());
                         }
-                        else if (opCode == OpMsg)
+                        else
                         {
                             body.ReadInt32();
                             var command = new BsonDocument();
@@ -79,10 +79,6 @@ namespace MongoServer
                             writer.Write(0);
                             writer.Write((byte)0);
                             writer.Write(Answer(command.Merge(sequences), connectionId).ToBson());
-                        }
-                        else
-                        {
-                            return;
                         }
                         writer.Seek(0, SeekOrigin.Begin);
                         writer.Write((int)reply.Length);
