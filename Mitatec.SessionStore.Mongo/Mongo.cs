@@ -70,10 +70,6 @@ namespace Mitatec.SessionStore.Mongo
             {
                 throw new System.ArgumentException(nameof(appIdentifier));
             }
-            if (appIdentifier == System.Guid.Empty)
-            {
-                throw new System.ArgumentException(nameof(instanceIdentifier));
-            }
             if (string.IsNullOrWhiteSpace(databaseName))
             {
                 throw new System.ArgumentException(nameof(databaseName));
